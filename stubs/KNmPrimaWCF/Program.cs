@@ -30,11 +30,13 @@ public static class Program
     }
 }
 
-[ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+// Mono's WCF sends the message of a FaultException, or of a database error, only with
+// IncludeExceptionDetailInFaults.
+[ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
 public class Service : IKNmPrimaWCF
 {
     const string Script = @"
-CREATE TABLE empleados (codigo INTEGER PRIMARY KEY, nombre TEXT, salario REAL);
+CREATE TABLE empleados (codigo INTEGER PRIMARY KEY, nombre TEXT, salario DOUBLE);
 INSERT INTO empleados VALUES (1, 'Ana Ruiz', 2500), (2, 'Luis Mora', 1800), (5, 'Eva Sanz', 3100);
 CREATE TABLE usuarios (usuario TEXT, clave TEXT, nombre TEXT);
 INSERT INTO usuarios VALUES ('admin', 'admin', 'Administrador'), ('jperez', 'clave', 'Juan Perez');
@@ -58,27 +60,20 @@ INSERT INTO rmt VALUES ('1', 'admin', 'inicio');";
         return db;
     }
 
-    // Runs sql with values as @p1, @p2, ...; a database error goes back as a FaultException.
+    // Runs sql with values as @p1, @p2, ...
     static DataTable Query(string sql, object[] values, out int changed)
     {
         lock (Db)
         {
-            try
+            SqliteCommand command = new SqliteCommand(sql, Db);
+            for (int i = 0; i < values.Length; i++)
+                command.Parameters.AddWithValue("@p" + (i + 1), values[i]);
+            using (SqliteDataReader reader = command.ExecuteReader())
             {
-                SqliteCommand command = new SqliteCommand(sql, Db);
-                for (int i = 0; i < values.Length; i++)
-                    command.Parameters.AddWithValue("@p" + (i + 1), values[i]);
-                using (SqliteDataReader reader = command.ExecuteReader())
-                {
-                    DataTable table = new DataTable();
-                    table.Load(reader);
-                    changed = reader.RecordsAffected;
-                    return table;
-                }
-            }
-            catch (SqliteException e)
-            {
-                throw new FaultException(e.Message);
+                DataTable table = new DataTable();
+                table.Load(reader);
+                changed = reader.RecordsAffected;
+                return table;
             }
         }
     }
@@ -192,7 +187,7 @@ INSERT INTO rmt VALUES ('1', 'admin', 'inicio');";
             pDataOUT = Values(rows);
             return rows.Rows.Count;
         }
-        catch (FaultException e)
+        catch (SqliteException e)
         {
             pStError = e.Message;
             return -1;
@@ -232,6 +227,7 @@ INSERT INTO rmt VALUES ('1', 'admin', 'inicio');";
         DataSet delta = new DataSet();
         delta.Tables.Add(Query("SELECT * FROM " + provider + " LIMIT 0"));
         delta.Tables[0].TableName = provider;
+        delta.EnforceConstraints = false;
         delta.ReadXml(new StringReader((string)Delta), XmlReadMode.DiffGram);
         lock (Db)
         {
