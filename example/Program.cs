@@ -14,7 +14,7 @@ static class Example
             prima.Set_Appserver(args[0], args[1]);
             object user;
             string error;
-            if (prima.ProgramLogin(new object[] { args[2], args[3] }, out user, out error) != 0 || error != "")
+            if (prima.ProgramLogin(new object[] { args[2], args[3] }, out user, out error) != 1 || error != "")
             {
                 Console.WriteLine(error);
                 return 1;

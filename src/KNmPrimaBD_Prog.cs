@@ -589,11 +589,11 @@ public class KNmPrima : Midas.IAppServer, IKNmPrima, IDisposable
         // because a faulted WCF channel cannot be reused. Set_Appserver must therefore run before
         // any reconnect can work.
         Set_Appserver(g_valueA, g_valueB);
-       // The login is replayed with the input saved by the last ProgramLogin call; a return of 1
-       // is treated as failure and its error text is raised to the COM caller, so the retried
+       // The login is replayed with the input saved by the last ProgramLogin call; a return other
+       // than 1 is treated as failure and its error text is raised to the COM caller, so the retried
        // operation never runs on a failed relogin. If ProgramLogin was never called, g_data_in is
        // null and the relogin fails before the retry.
-       if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+       if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 1)
        {
           throw new COMException(g_Txterror);
         }

@@ -63,9 +63,9 @@ public class KNmPrimaTests
             prima.Set_Appserver("localhost", Port.ToString());
             object data;
             string error;
-            Assert.Equal(1, prima.ProgramLogin(new object[] { "admin", "mala" }, out data, out error));
+            Assert.Equal(0, prima.ProgramLogin(new object[] { "admin", "mala" }, out data, out error));
             Assert.Equal("Usuario o clave no validos", error);
-            Assert.Equal(0, prima.ProgramLogin(new object[] { "admin", "admin" }, out data, out error));
+            Assert.Equal(1, prima.ProgramLogin(new object[] { "admin", "admin" }, out data, out error));
             Assert.Equal(new object[] { "admin", "Administrador" }, data);
         }
     }

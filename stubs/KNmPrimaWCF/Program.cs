@@ -121,11 +121,11 @@ INSERT INTO rmt VALUES ('1', 'admin', 'inicio');";
         if (user.Rows.Count == 0)
         {
             pStError = "Usuario o clave no validos";
-            return 1;
+            return 0;
         }
         usuario = (string)pDataOUT[0];
         pStError = "";
-        return 0;
+        return 1;
     }
 
     public DateTime BuscarFechaServidor()
