@@ -602,8 +602,12 @@ public class KNmPrima : Midas.IAppServer, IKNmPrima, IDisposable
     public void Set_Appserver(string valueA, string valueB) {
         g_valueA = valueA;
         g_valueB = valueB;
-        // The channel is replaced without closing the previous one; only Dispose closes or aborts
-        // the current channel.
+        // The previous channel is aborted before it is replaced; Dispose closes or aborts the
+        // current channel.
+        if (com != null)
+        {
+            ((IClientChannel)(com)).Abort();
+        }
         com = new ServiceWrapper<KNmPrimaBD.ServiceReference.IKNmPrimaWCF>(valueA, valueB).Channel;
     }
 
