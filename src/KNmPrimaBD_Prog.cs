@@ -10,7 +10,7 @@ namespace KNmPrimaBD
 [Guid("FBF83B5D-846E-404D-832E-0A2D8F408C6C")]
 public interface IKNmPrima
 {
-    void Set_Appserver(string valueA, string valueB);
+    void Set_Appserver(string pStServidor, string pStPuerto);
     int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
     int Generic(object pDataIN, out object pDataOUT);
     DateTime BuscarFechaServidor();
@@ -35,8 +35,8 @@ public class KNmPrima : Midas.IAppServer, IKNmPrima, IDisposable
     private object g_data_in;
     private object g_data_out;
     private string g_Txterror;
-    private string g_valueA;
-    private string g_valueB;
+    private string g_Servidor;
+    private string g_Puerto;
     /// <summary>
     /// Text used for communication and timeout errors when no reconnect is attempted.
     /// </summary>
@@ -588,7 +588,7 @@ public class KNmPrima : Midas.IAppServer, IKNmPrima, IDisposable
         // A new channel is built from the endpoint values kept by the last Set_Appserver call,
         // because a faulted WCF channel cannot be reused. Set_Appserver must therefore run before
         // any reconnect can work.
-        Set_Appserver(g_valueA, g_valueB);
+        Set_Appserver(g_Servidor, g_Puerto);
        // The login is replayed with the input saved by the last ProgramLogin call; a return other
        // than 1 is treated as failure and its error text is raised to the COM caller, so the retried
        // operation never runs on a failed relogin. If ProgramLogin was never called, g_data_in is
@@ -599,16 +599,16 @@ public class KNmPrima : Midas.IAppServer, IKNmPrima, IDisposable
         }
     }
 
-    public void Set_Appserver(string valueA, string valueB) {
-        g_valueA = valueA;
-        g_valueB = valueB;
+    public void Set_Appserver(string pStServidor, string pStPuerto) {
+        g_Servidor = pStServidor;
+        g_Puerto = pStPuerto;
         // The previous channel is aborted before it is replaced; Dispose closes or aborts the
         // current channel.
         if (com != null)
         {
             ((IClientChannel)(com)).Abort();
         }
-        com = new ServiceWrapper<KNmPrimaBD.ServiceReference.IKNmPrimaWCF>(valueA, valueB).Channel;
+        com = new ServiceWrapper<KNmPrimaBD.ServiceReference.IKNmPrimaWCF>(pStServidor, pStPuerto).Channel;
     }
 
     private void OnChannelFaulted(object sender, EventArgs e) {

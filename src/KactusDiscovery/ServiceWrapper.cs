@@ -3,17 +3,17 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
 /// <summary>
-/// Opens a channel of the contract T to the app server at valueA (host) and valueB (TCP port).
+/// Opens a channel of the contract T to the app server at servidor (host) and puerto (TCP port).
 /// </summary>
 public class ServiceWrapper<T>
 {
     public T Channel { get; private set; }
 
-    public ServiceWrapper(string valueA, string valueB)
+    public ServiceWrapper(string servidor, string puerto)
     {
         // net.tcp gives the session that the contract requires; there are no Windows credentials.
         NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
-        EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
+        EndpointAddress address = new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/" + typeof(T).Name);
         Channel = new ChannelFactory<T>(binding, address).CreateChannel();
     }
 }
