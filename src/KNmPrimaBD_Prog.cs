@@ -485,8 +485,7 @@ public class KNmPrima : Midas.IAppServer, IKNmPrima, IDisposable
         try
         {
             object[] aDataIN = (object[])pDataIN;
-            int liReturn = com.GenerarRMT(aDataIN);
-            return liReturn;
+            return com.GenerarRMT(aDataIN);
         }
         catch (FaultException e)
         {
